@@ -164,7 +164,7 @@ public class Main : MonoBehaviour {
     public static int GetStudyDays(DateTime dt, int boxId)
     {
         TimeSpan ts;
-        ts = Global.MemoryerNow.Date - dt.Date;
+        ts = Global.BelvotoNow.Date - dt.Date;
         switch (boxId)
         {
             case 0:

@@ -22,7 +22,7 @@ namespace SimpleJSON
             }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
         {
             foreach (KeyValuePair<string, string> tmKv in _dic)
             {
