@@ -62,6 +62,11 @@ public class Init : MonoBehaviour
             {
                 Global.DebugMode = 1;
             }
+            int webServer = content.IndexOf("WEBSERVER=");
+            if (webServer != -1)
+            {
+                Global.WebServer = content.Substring(webServer + "WEBSERVER=".Length).Split('\r', '\n')[0].Trim();
+            }
         }
     }
 }
