@@ -12,6 +12,7 @@ public static class Program
     {
         { "Login", new[] { typeof(Init), typeof(Login), typeof(LoginLightAnima) } },
         { "Main", new[] { typeof(global::Main) } },
+        { "Book", new[] { typeof(Book) } },
         { "Study", new[] { typeof(Study) } },
         { "User", new[] { typeof(User) } },
         { "Setting", new[] { typeof(Setting) } },
