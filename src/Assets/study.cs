@@ -70,6 +70,7 @@ public class Study : MonoBehaviour {
     private int RemainSec;
 
     private Global.LessonInfo currentLesson;
+    private Global.QuestionInfo currentQuestion;
 
 	// Use this for initialization
 	void Start () {
@@ -242,6 +243,7 @@ public class Study : MonoBehaviour {
         HideAll();
 
         if(WordSort.GetCurrent() != null) {
+            currentQuestion = WordSort.GetCurrent();
             tmpTime = WordSort.GetTmpWrong() + WordSort.GetTmpRight() + WordSort.GetTmpOvertime() + 1;
             tmpRight = WordSort.GetTmpRight();
             tmpWrong = WordSort.GetTmpWrong() + WordSort.GetTmpOvertime();
@@ -554,10 +556,10 @@ public class Study : MonoBehaviour {
         StartStudy();
     }
     private void OnPointClick() {
-        if(WordSort.GetCurrent().PointList.Count == 0) {
+        if(currentQuestion.PointList.Count == 0) {
             tPoint.text = "没有相应知识点";
         } else {
-            tPoint.text = WordSort.GetCurrent().PointList[0].Content;
+            tPoint.text = currentQuestion.PointList[0].Content;
         }
         pPoint.SetActive(true);
     }
