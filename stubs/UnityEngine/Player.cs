@@ -103,6 +103,14 @@ namespace UnityEngine
 
         internal static void Print(string line) { Out.WriteLine(line.Replace("\r\n", "\\n").Replace("\n", "\\n")); }
 
+        // a text that changes on a shown object is printed
+        internal static void SetText(GameObject go, ref string content, string value)
+        {
+            if (content == value) { return; }
+            content = value;
+            if (go.activeInHierarchy) { Print("[text] " + go.Path + " = " + value); }
+        }
+
         internal static void Quit()
         {
             Quitting = true;

@@ -126,16 +126,7 @@ namespace UnityEngine.UI
 
         public int fontSize { get; set; }
 
-        public string text
-        {
-            get { return content; }
-            set
-            {
-                if (content == value) { return; }
-                content = value;
-                if (gameObject.activeInHierarchy) { Player.Print("[text] " + gameObject.Path + " = " + value); }
-            }
-        }
+        public string text { get { return content; } set { Player.SetText(gameObject, ref content, value); } }
 
         internal override string Describe() { return base.Describe() + " \"" + content + "\""; }
     }
@@ -146,16 +137,7 @@ namespace UnityEngine.UI
 
         public bool isFocused { get { return EventSystem.current.currentSelectedGameObject == gameObject; } }
 
-        public string text
-        {
-            get { return content; }
-            set
-            {
-                if (content == value) { return; }
-                content = value;
-                if (gameObject.activeInHierarchy) { Player.Print("[text] " + gameObject.Path + " = " + value); }
-            }
-        }
+        public string text { get { return content; } set { Player.SetText(gameObject, ref content, value); } }
 
         internal override string Describe() { return base.Describe() + " \"" + content + "\""; }
     }
