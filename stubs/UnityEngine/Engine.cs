@@ -185,13 +185,13 @@ namespace UnityEngine
     {
         private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseProxy = false });
         private readonly string url;
+        private byte[] bytes = new byte[0];
 
         public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
             this.url = url;
-            bytes = new byte[0];
             try
             {
                 if (url.StartsWith("file:///"))
@@ -214,7 +214,6 @@ namespace UnityEngine
             progress = 1;
         }
 
-        public byte[] bytes { get; private set; }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public string error { get; private set; }
         public float progress { get; private set; }

@@ -46,8 +46,7 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
-        public string tag { get; set; }
-        public bool activeSelf { get { return active; } }
+        internal string tag;
         public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
         internal string Path { get { return transform.parent == null ? name : transform.parent.gameObject.Path + "/" + name; } }
@@ -115,7 +114,7 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent { get; private set; }
+        internal Transform parent { get; private set; }
         public Vector3 position { get; set; }
         public Vector3 localScale { get; set; }
 

@@ -242,7 +242,7 @@ namespace UnityEngine
         private static void Show(GameObject go, int depth)
         {
             IEnumerable<string> parts = go.components.Select(c => c.Describe()).Where(d => d != null);
-            Print(new string(' ', depth * 2) + go.name + (go.activeSelf ? " shown" : " hidden")
+            Print(new string(' ', depth * 2) + go.name + (go.active ? " shown" : " hidden")
                 + (go.tag != null ? " #" + go.tag : string.Empty) + string.Concat(parts.Select(p => ", " + p)));
             foreach (Transform child in go.transform.children.ToArray()) { Show(child.gameObject, depth + 1); }
         }
