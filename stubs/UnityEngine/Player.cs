@@ -85,11 +85,13 @@ namespace UnityEngine
                     else { Print("[refused] no key " + argument); }
                     break;
                 case "wait":
-                    Pass(float.Parse(argument, CultureInfo.InvariantCulture));
+                    float seconds;
+                    if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) { Pass(seconds); }
+                    else { Print("[refused] no time " + argument); }
                     return;
                 case "show":
-                    GameObject shown = argument == null ? null : Find(argument);
-                    foreach (GameObject root in shown != null ? new[] { shown } : SceneManager.Roots.ToArray()) { Show(root, 0); }
+                    IEnumerable<GameObject> tops = argument == null ? SceneManager.Roots.ToArray() : new[] { Find(argument) }.Where(g => g != null);
+                    foreach (GameObject top in tops) { Show(top, 0); }
                     break;
                 case "quit":
                     Quitting = true;
