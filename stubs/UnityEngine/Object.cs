@@ -154,7 +154,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName)
         {
-            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            MethodInfo method = GetType().GetMethod(methodName, Player.AnyInstance);
             return Player.StartCoroutine(this, (IEnumerator)method.Invoke(this, null), methodName);
         }
 

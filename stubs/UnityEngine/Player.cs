@@ -31,7 +31,7 @@ namespace UnityEngine
     public static class Player
     {
         private const float FrameTime = 0.02f;
-        private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        internal const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         private static IDictionary<string, Type[]> scenes;
         private static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
