@@ -159,6 +159,10 @@ public class Login : MonoBehaviour
     void OnVerCloseClick()
     {
         pVer.SetActive(false);
+        if (Global.BookList.Count > 0) //数据已加载，可以重新登录
+        {
+            ShowButton();
+        }
     }
 
     void OnQuitClick()
@@ -181,6 +185,7 @@ public class Login : MonoBehaviour
         Global.Log("CheckVersion:" + url + "?" + jsonStr.ToUrlPar());
         WWW www = Global.POST(url, jsonStr);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
@@ -188,7 +193,6 @@ public class Login : MonoBehaviour
             yield break;
         }
 
-        yield return www;
 
         Global.Log("version check return - " + www.text);
 
@@ -318,7 +322,8 @@ public class Login : MonoBehaviour
 
             Global.Log("DownLoad :"+Global.DataServer + "g_question.dat");
 
-            File.WriteAllText(Application.persistentDataPath + "/g_question.dat", downloadOperation.text);
+            if (string.IsNullOrEmpty(downloadOperation.error))
+                File.WriteAllText(Application.persistentDataPath + "/g_question.dat", downloadOperation.text);
 
             DeCompress = System.Text.Encoding.UTF8.GetString(ZlibStream.UncompressBuffer(Convert.FromBase64String(downloadOperation.text)));
         }
@@ -355,6 +360,10 @@ public class Login : MonoBehaviour
                 NeedDownPoint = 1;
             }
         }
+        else
+        {
+            NeedDownPoint = 1;
+        }
 
         if (NeedDown == 1 || NeedDownPoint == 1)
         {
@@ -370,7 +379,8 @@ public class Login : MonoBehaviour
             downloadOperation = new WWW(Global.DataServer + "g_point.dat");
             yield return downloadOperation;
 
-            File.WriteAllText(Application.persistentDataPath + "/g_point.dat", downloadOperation.text);
+            if (string.IsNullOrEmpty(downloadOperation.error))
+                File.WriteAllText(Application.persistentDataPath + "/g_point.dat", downloadOperation.text);
 
             DeCompress = System.Text.Encoding.UTF8.GetString(ZlibStream.UncompressBuffer(Convert.FromBase64String(downloadOperation.text)));
         }
@@ -400,6 +410,10 @@ public class Login : MonoBehaviour
                 NeedDownQuestionPoint = 1;
             }
         }
+        else
+        {
+            NeedDownQuestionPoint = 1;
+        }
 
         if (NeedDown == 1 || NeedDownQuestionPoint == 1)
         {
@@ -415,7 +429,8 @@ public class Login : MonoBehaviour
             downloadOperation = new WWW(Global.DataServer + "g_qpoint.dat");
             yield return downloadOperation;
 
-            File.WriteAllText(Application.persistentDataPath + "/g_qpoint.dat", downloadOperation.text);
+            if (string.IsNullOrEmpty(downloadOperation.error))
+                File.WriteAllText(Application.persistentDataPath + "/g_qpoint.dat", downloadOperation.text);
 
             DeCompress = System.Text.Encoding.UTF8.GetString(ZlibStream.UncompressBuffer(Convert.FromBase64String(downloadOperation.text)));
         }
@@ -458,6 +473,10 @@ public class Login : MonoBehaviour
                 NeedDownLesson = 1;
             }
         }
+        else
+        {
+            NeedDownLesson = 1;
+        }
 
         if (NeedDown == 1 || NeedDownLesson == 1)
         {
@@ -473,7 +492,8 @@ public class Login : MonoBehaviour
             downloadOperation = new WWW(Global.DataServer + "g_lesson.dat");
             yield return downloadOperation;
 
-            File.WriteAllText(Application.persistentDataPath + "/g_lesson.dat", downloadOperation.text);
+            if (string.IsNullOrEmpty(downloadOperation.error))
+                File.WriteAllText(Application.persistentDataPath + "/g_lesson.dat", downloadOperation.text);
 
             DeCompress = System.Text.Encoding.UTF8.GetString(ZlibStream.UncompressBuffer(Convert.FromBase64String(downloadOperation.text)));
         }
@@ -514,6 +534,10 @@ public class Login : MonoBehaviour
                 NeedDownBook = 1;
             }
         }
+        else
+        {
+            NeedDownBook = 1;
+        }
 
         if (NeedDown == 1 || NeedDownBook == 1)
         {
@@ -530,7 +554,8 @@ public class Login : MonoBehaviour
             downloadOperation = new WWW(Global.DataServer + "g_book.dat");
             yield return downloadOperation;
 
-            File.WriteAllText(Application.persistentDataPath + "/g_book.dat", downloadOperation.text);
+            if (string.IsNullOrEmpty(downloadOperation.error))
+                File.WriteAllText(Application.persistentDataPath + "/g_book.dat", downloadOperation.text);
 
             DeCompress = System.Text.Encoding.UTF8.GetString(ZlibStream.UncompressBuffer(Convert.FromBase64String(downloadOperation.text)));
         }
@@ -609,6 +634,7 @@ public class Login : MonoBehaviour
         Global.Log("ConnectCheck:" + url + "?" + jsonStr.ToUrlPar());
         WWW www = Global.POST(url, jsonStr);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
@@ -616,7 +642,6 @@ public class Login : MonoBehaviour
             yield break;
         }
 
-        yield return www;
 
         Global.Log("ConnectCheck return - " + www.text);
 
@@ -707,6 +732,7 @@ public class Login : MonoBehaviour
         Global.Log("User Login:" + url);
         WWW www = Global.POST(url, jsonStr);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
@@ -714,7 +740,6 @@ public class Login : MonoBehaviour
             yield break;
         }
 
-        yield return www;
 
         Global.Log("User Login return - " + www.text);
 
@@ -838,12 +863,12 @@ public class Login : MonoBehaviour
         Global.Log("LoadAndQuit:" + url);
         www = Global.POST(url, jsonStr);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             yield break;
         }
 
-        yield return www;
 
         Global.Log("LoadAndQuit Return:" + www.text);
 

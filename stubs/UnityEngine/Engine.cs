@@ -180,7 +180,8 @@ namespace UnityEngine
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
     }
 
-    // The request is done in the constructor: a GET, a POST of the form, or a file:/// read.
+    // The request is done in the constructor: a GET, a POST of the form, or a file:/// read. As in Unity, its error
+    // and text are there only once it is done: when a coroutine has yielded it.
     public class WWW
     {
         private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseProxy = false });
@@ -204,18 +205,21 @@ namespace UnityEngine
                         ? Client.GetAsync(url).Result
                         : Client.PostAsync(url, new FormUrlEncodedContent(form.fields)).Result;
                     bytes = response.Content.ReadAsByteArrayAsync().Result;
-                    if (!response.IsSuccessStatusCode) { error = (int)response.StatusCode + " " + response.ReasonPhrase; }
+                    if (!response.IsSuccessStatusCode) { failure = (int)response.StatusCode + " " + response.ReasonPhrase; }
                 }
             }
             catch (Exception e)
             {
-                error = e.GetBaseException().Message;
+                failure = e.GetBaseException().Message;
             }
             progress = 1;
         }
 
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
-        public string error { get; private set; }
+        private string failure;
+
+        public bool isDone { get; internal set; }
+        public string text { get { return isDone ? Encoding.UTF8.GetString(bytes) : string.Empty; } }
+        public string error { get { return isDone ? failure : null; } }
         public float progress { get; private set; }
         public Texture2D texture { get { return new Texture2D { name = System.IO.Path.GetFileName(url) }; } }
 

@@ -199,6 +199,8 @@ namespace UnityEngine
                 coroutines.Remove(coroutine);
                 return;
             }
+            WWW www = coroutine.routine.Current as WWW;
+            if (www != null) { www.isDone = true; }
             WaitForSeconds wait = coroutine.routine.Current as WaitForSeconds;
             coroutine.resumeFrame = frame + (wait == null ? 1 : Math.Max(1, (int)Math.Round(wait.seconds / FrameTime)));
         }

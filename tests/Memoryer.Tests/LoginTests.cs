@@ -47,10 +47,27 @@ namespace Memoryer.Tests
                 Game game = new Game("Login");
                 game.Do("wait 0.5", "type iName student", "type iPwd 654321");
                 Assert.Contains("[text] Login/tVerInfo = 密码错误(id:10304)，请重新尝试", game.Do("click bLogin", "wait 0.2"));
-                game.Do("click bVerClose", "type iName nobody");
+                Assert.Contains("[shown] Login/pLogin", game.Do("click bVerClose"));
+                game.Do("type iName nobody");
                 Assert.Contains("[text] Login/tVerInfo = 用户不存在(id:10203)，请检查用户名并重新输入", game.Do("click bLogin", "wait 0.2"));
             }
             Assert.Contains("[text] Login/tVerInfo = 网络连接失败(id:1010A)，请检查网络再重新尝试", new Game("Login").Do("wait 0.2"));
+        }
+
+        [Fact]
+        public void ATableThatFailedToDownloadIsNotCachedAndIsDownloadedOnTheNextStart()
+        {
+            using (Service service = new Service())
+            {
+                string points = Path.Combine(service.Data, "point.txt");
+                File.Move(points, points + ".away");
+                Assert.Contains("[shown] Login/pLogin", new Game("Login").Do("wait 0.5"));
+                Assert.False(File.Exists("PersistentData/g_point.dat"));
+
+                File.Move(points + ".away", points);
+                Assert.Contains("[shown] Login/pLogin", new Game("Login").Do("wait 0.5"));
+                Assert.Equal(5, Global.KnowledgeList.Count);
+            }
         }
 
         [Fact]
