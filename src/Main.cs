@@ -147,7 +147,10 @@ public class Main : MonoBehaviour {
             Global.Log("lesson: " + tmpLessonList[0].LessonId + "  bookId:" + tmpLessonList[0].BookId);
             int days = GetStudyDays(tmpLessonList[0].StudyTime, tmpLessonList[0].BoxId);
             if (days <= 0)
-            { }
+            {
+                pLessonTip.SetActive(false);
+                bStudyOk.interactable = true;
+            }
             else
             {
                 pLessonTip.SetActive(true);
@@ -405,11 +408,11 @@ public class Main : MonoBehaviour {
     IEnumerator WaitAndQuit()
     {
         WWW www = Global.SaveConfig();
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
         }
-        yield return www;
         if (www.text.Trim() == string.Empty || www.text == null)
         {
         }
@@ -428,11 +431,11 @@ public class Main : MonoBehaviour {
         data.Add("pwd", Global.User.PassWord);
         Global.Log("WaitAndQuit Logout:" + url);
         www = Global.POST(url, data);
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
         }
-        yield return www;
         if (www.text.Trim() == string.Empty || www.text == null)
         {
             Global.Log("Logout error return null ");

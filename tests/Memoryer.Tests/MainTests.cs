@@ -28,6 +28,13 @@ namespace Memoryer.Tests
                 Assert.Contains("[text] item0/tLoop = 第1遍学习", printed);
                 Assert.Contains("[text] Main/tLessonTip = 您还有1天才可以学习", printed);
                 Assert.Contains("[interactable] Main/bStudyOk = False", printed);
+                // the first lesson due again while the screen stays open
+                Global.LessonList[0].StudyTime = System.DateTime.Today.AddDays(-1);
+                printed = game.Do("click bStudyCancel", "click bStudy");
+                Assert.Contains("[hidden] Main/pLessonTip", printed);
+                Assert.Contains("[interactable] Main/bStudyOk = True", printed);
+                Global.LessonList[0].StudyTime = System.DateTime.Today;
+                game.Do("click bStudyCancel", "click bStudy");
                 Assert.Contains("iBox shown, Image " + Color.yellow, game.Do("show item0/iBox"));
                 Assert.Contains("iBox shown, Image " + Color.white, game.Do("show item1/iBox"));
                 printed = game.Do("click item1");
