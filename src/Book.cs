@@ -65,13 +65,13 @@ public class Book : MonoBehaviour {
         Global.Log("LoadBookRecord:" + url);
         WWW www = Global.POST(url, jsonStr);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
             yield break;
         }
 
-        yield return www;
 
         Global.Log("LoadBookRecord Return:" + www.text);
 

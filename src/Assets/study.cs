@@ -325,6 +325,7 @@ public class Study : MonoBehaviour {
                     tContent.gameObject.SetActive(true);
 
                     pAnswer.gameObject.SetActive(true);
+                    pBoard.SetActive(true);
                     bNext.gameObject.SetActive(false);
                     tAnswer.text = "您有三次填空机会";
                     iAnswer.gameObject.SetActive(false);
@@ -424,6 +425,7 @@ public class Study : MonoBehaviour {
         }
         
         WWW www = Global.SaveLessonRecord(currentLesson);
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
 
@@ -432,15 +434,17 @@ public class Study : MonoBehaviour {
 
         }
 
-        yield return www;
 
 
 
         Global.Log("SaveLessonRecord return - " + www.text);
 
-        JSONNode SaveLessonJson = JSON.Parse(www.text.Trim());
+        if (www.text.Trim() != string.Empty)
+        {
+            JSONNode SaveLessonJson = JSON.Parse(www.text.Trim());
 
-        int error = SaveLessonJson["error"].AsInt;
+            int error = SaveLessonJson["error"].AsInt;
+        }
 
         //Load user Record
         string url = Global.Server + "userstudy.php";
@@ -454,13 +458,14 @@ public class Study : MonoBehaviour {
 
         www = Global.POST(url, data);
 
+        yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
 
+            bResult.gameObject.SetActive(true);
             yield break;
         }
 
-        yield return www;
 
         Global.Log("LoadAndQuit Return:" + www.text);
 
@@ -468,6 +473,7 @@ public class Study : MonoBehaviour {
         if (ret == -1) {
 
 
+            bResult.gameObject.SetActive(true);
             yield break;
         }
         bResult.gameObject.SetActive(true);

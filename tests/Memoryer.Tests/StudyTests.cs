@@ -98,6 +98,7 @@ namespace Memoryer.Tests
             {
                 Game game = StartLesson("item0");
                 AnswerRightUntil(game, question => question.QuestionType == 0);
+                Assert.Contains("pBoard shown", game.Do("show pBoard"));
                 Assert.Contains("\"She _____ apples.\"", game.Do("show tContent"));
                 Assert.Contains("\"like 的第三人称单数\"", game.Do("show tBlankTip"));
                 Assert.Contains("pBlankSen shown", game.Do("show pBlankSen"));
@@ -135,6 +136,19 @@ namespace Memoryer.Tests
                 Assert.Contains("[shown] Study/pQuit", game.Do("click bQuit"));
                 Assert.Contains("[scene] Main", game.Do("click bQuitYes"));
             }
+        }
+
+        [Fact]
+        public void WhenTheServiceIsGoneAtTheEndTheLearnerCanStillGoBackToMain()
+        {
+            Service service = new Service();
+            Game game = StartLesson("item2");
+            game.Do(Answer(true).Append("click bNext").ToArray());
+            service.Dispose();
+            string printed = game.Do(Answer(true).Append("click bNext").ToArray());
+            Assert.Contains("[shown] Study/pResult", printed);
+            Assert.Contains("[shown] Study/bResult", printed);
+            Assert.Contains("[scene] Main", game.Do("click bResult"));
         }
 
         [Theory]
