@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 
 namespace SimpleJSON
@@ -58,7 +59,7 @@ namespace SimpleJSON
                 _str = "{";
                 foreach (KeyValuePair<string, string> pair in _dic)
                 {
-                    _str += "\"" + pair.Key + "\":\"" + pair.Value + "\",";
+                    _str += "\"" + Escape(pair.Key) + "\":\"" + Escape(pair.Value) + "\",";
                 }
                 if (_str.Length > 1)
                     _str = _str.Remove(_str.Length - 1);
@@ -66,6 +67,22 @@ namespace SimpleJSON
                 _hasSerialied = true;
                 return _str;
             }
+        }
+
+        //JSON字符串转义：引号、反斜杠和控制字符
+        static string Escape(string text)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in text)
+            {
+                if (c == '"' || c == '\\')
+                    sb.Append('\\').Append(c);
+                else if (c < ' ')
+                    sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         public string ToUrlPar()
