@@ -789,8 +789,8 @@ public class Login : MonoBehaviour
         //加载用户设置等信息
         Global.User.ContinuousLoginDays = LoginJson["continuous_logindays"].AsInt;
         Global.User.LoginPoint = LoginJson["login_point"].AsInt;
-        Global.BelvotoNow = DateTime.Parse(LoginJson["server_time"].Value);
-        Global.LoginTime = Global.BelvotoNow;
+        Global.MemoryerNow = DateTime.Parse(LoginJson["server_time"].Value);
+        Global.LoginTime = Global.MemoryerNow;
         Global.User.EnableSound = LoginJson["is_enable_sound"].AsInt;
         Global.User.CurrentBookId = LoginJson["book_id"].AsInt;
         Global.User.UserGroup = LoginJson["user_group"].AsInt;

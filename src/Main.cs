@@ -167,7 +167,7 @@ public class Main : MonoBehaviour {
     public static int GetStudyDays(DateTime dt, int boxId)
     {
         TimeSpan ts;
-        ts = Global.BelvotoNow.Date - dt.Date;
+        ts = Global.MemoryerNow.Date - dt.Date;
         switch (boxId)
         {
             case 0:

@@ -29,7 +29,7 @@ namespace Memoryer.Tests
                 Assert.Equal("王老师", Global.User.TeacherName);
                 Assert.Equal(new[] { 10001, 20001 }, Global.User.BookPermissionList);
                 Assert.Equal(10001, Global.User.CurrentBookId);
-                Assert.Equal(DateTime.Today, Global.BelvotoNow.Date);
+                Assert.Equal(DateTime.Today, Global.MemoryerNow.Date);
 
                 printed = new Game("Login").Do("wait 0.5");
                 Assert.DoesNotContain("正在初始化", printed);

@@ -23,7 +23,7 @@ public class Global
    
     public static DateTime LoginTime;
     //记忆周期
-    public static DateTime BelvotoNow;
+    public static DateTime MemoryerNow;
 
     public const int INITBOX              = 0;
     public const int ALLBOX               = 1;
@@ -62,7 +62,7 @@ public class Global
     public static string Server        = "http://203.0.113.10/api/grammar/";
     public static string VoiceServer   = "http://voice.learnhub.example/";
     public static string Platform      = PLATFORM_ANDROID;
-    public static int    ClinetType    = 0;
+    public static int    ClientType    = 0;
 
     public static int IsFirstLogin     = 0;
     public static int IsShowInfo       = 1;

@@ -29,7 +29,7 @@ public class Init : MonoBehaviour
 
         Global.DebugMode = 0;
         bool fullscreen = false;
-        Global.ClinetType = Global.CLIENT_TYPE_WIN;
+        Global.ClientType = Global.CLIENT_TYPE_WIN;
         Global.Platform = Global.PLATFORM_WIN;
         //1平台和方式的设定
         if (Application.isEditor)
