@@ -808,46 +808,46 @@ public class Login : MonoBehaviour
                 Global.User.BookPermissionList.Add(LoginJson["book_list"][i].AsInt);
                 switch (LoginJson["book_list"][i].AsInt / 10000)
                 {
-                    case 1:
+                    case Global.LEXICON_JUNIOR:
                         Global.User.EnableJunior = 1;
                         break;
-                    case 2:
+                    case Global.LEXICON_SENIOR:
                         Global.User.EnableSenior = 1;
                         break;
-                    case 3:
+                    case Global.LEXICON_FREE:
                         break;
-                    case 4:
+                    case Global.LEXICON_CET4:
                         Global.User.EnableCet4 = 1;
                         break;
-                    case 5:
+                    case Global.LEXICON_PRIMARY:
                         Global.User.EnablePrimary = 1;
                         break;
-                    case 6:
+                    case Global.LEXICON_CET6:
                         Global.User.EnableCet6 = 1;
                         break;
-                    case 7:
+                    case Global.LEXICON_POST:
                         Global.User.EnablePost = 1;
                         break;
-                    case 8:
+                    case Global.LEXICON_IELTS:
                         Global.User.EnableIelts = 1;
                         break;
-                    case 9:
+                    case Global.LEXICON_TOEFL:
                         Global.User.EnableToefl = 1;
                         break;
                 }
             }
         }
 
-        if (Global.User.CurrentBookId == 0)
+        if (Global.User.CurrentBookId == Global.INIT_BOOK_ID)
         {
-            Global.User.CurrentBookId = 0;
+            Global.User.CurrentBookId = Global.INIT_BOOK_ID;
         }
         else
         {
             //权限判断
             if (!Global.UserPermission(Global.User.CurrentBookId))
             {
-                Global.User.CurrentBookId = 0;
+                Global.User.CurrentBookId = Global.INIT_BOOK_ID;
             }
         }
 

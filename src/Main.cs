@@ -119,7 +119,7 @@ public class Main : MonoBehaviour {
     void OnStudyClick()
     {
         Global.Log("click Study - " + Global.User.CurrentBookId);
-        if (Global.User.CurrentBookId == 0) //提示请先选择课本
+        if (Global.User.CurrentBookId == Global.INIT_BOOK_ID) //提示请先选择课本
         {
             pTip.SetActive(true);
         }
@@ -154,7 +154,7 @@ public class Main : MonoBehaviour {
             else
             {
                 pLessonTip.SetActive(true);
-                if (tmpLessonList[0].BoxId == 6)
+                if (tmpLessonList[0].BoxId == Global.PURPLEBOX)
                     tLessonTip.text = "该课已经掌握，" + days.ToString() + "天之后可以复习";
                 else
                     tLessonTip.text = "您还有" + days.ToString() + "天才可以学习";
@@ -170,17 +170,17 @@ public class Main : MonoBehaviour {
         ts = Global.MemoryerNow.Date - dt.Date;
         switch (boxId)
         {
-            case 0:
-            case 1:
-            case 2:
+            case Global.INITBOX:
+            case Global.ALLBOX:
+            case Global.WHITEBOX:
                 return 0;
-            case 3:
+            case Global.YELLOWBOX:
                 return 1 - (int)ts.TotalDays;
-            case 4:
+            case Global.GREENBOX:
                 return 1 - (int)ts.TotalDays;
-            case 5:
+            case Global.BLUEBOX:
                 return 2 - (int)ts.TotalDays;
-            case 6:
+            case Global.PURPLEBOX:
                 return 3 - (int)ts.TotalDays;
             default:
                 return 0;
@@ -226,13 +226,13 @@ public class Main : MonoBehaviour {
         item.group = tgLesson;
 
         Image[] iBox = item.GetComponentsInChildren<Image>();
-        if (lesson.BoxId == 3)
+        if (lesson.BoxId == Global.YELLOWBOX)
             iBox[4].color = Color.yellow;
-        else if (lesson.BoxId == 4)
+        else if (lesson.BoxId == Global.GREENBOX)
             iBox[4].color = Color.green;
-        else if (lesson.BoxId == 5)
+        else if (lesson.BoxId == Global.BLUEBOX)
             iBox[4].color = Color.blue;
-        else if (lesson.BoxId == 6)
+        else if (lesson.BoxId == Global.PURPLEBOX)
             iBox[4].color = new Color(0.6f, 0.27f, 0.6f, 1);
         else
             iBox[4].color = Color.white;
@@ -274,13 +274,13 @@ public class Main : MonoBehaviour {
         iGreen.overrideSprite = Resources.Load<Sprite>("Img/Main/cGrey");
         iBlue.overrideSprite = Resources.Load<Sprite>("Img/Main/cGrey");
         iPurple.overrideSprite = Resources.Load<Sprite>("Img/Main/cGrey");
-        if (tmpLessonList[index].BoxId == 3)
+        if (tmpLessonList[index].BoxId == Global.YELLOWBOX)
             iYellow.overrideSprite = Resources.Load<Sprite>("Img/Main/cYellowClick");
-        else if (tmpLessonList[index].BoxId == 4)
+        else if (tmpLessonList[index].BoxId == Global.GREENBOX)
             iGreen.overrideSprite = Resources.Load<Sprite>("Img/Main/cGreenClick");
-        else if (tmpLessonList[index].BoxId == 5)
+        else if (tmpLessonList[index].BoxId == Global.BLUEBOX)
             iBlue.overrideSprite = Resources.Load<Sprite>("Img/Main/cBlueClick");
-        else if (tmpLessonList[index].BoxId == 6)
+        else if (tmpLessonList[index].BoxId == Global.PURPLEBOX)
             iPurple.overrideSprite = Resources.Load<Sprite>("Img/Main/cPurpleClick");
         else
             iWhite.overrideSprite = Resources.Load<Sprite>("Img/Main/cWhiteClick");
@@ -338,7 +338,7 @@ public class Main : MonoBehaviour {
         else
         {
             pLessonTip.SetActive(true);
-            if (tmpLessonList[index].BoxId == 6)
+            if (tmpLessonList[index].BoxId == Global.PURPLEBOX)
                 tLessonTip.text = "该课已经掌握，" + days.ToString() + "天之后可以复习";
             else
                 tLessonTip.text = "您还有" + days.ToString() + "天才可以学习";

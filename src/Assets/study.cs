@@ -402,25 +402,25 @@ public class Study : MonoBehaviour {
     private IEnumerator SaveLesson() {
         //Update LessonInfo
 
-        if (currentLesson.BoxId == 0 || currentLesson.BoxId == 1 || currentLesson.BoxId == 2)
+        if (currentLesson.BoxId == Global.INITBOX || currentLesson.BoxId == Global.ALLBOX || currentLesson.BoxId == Global.WHITEBOX)
         {
-            currentLesson.BoxId = 3;
+            currentLesson.BoxId = Global.YELLOWBOX;
         }
-        else if (currentLesson.BoxId == 3)
+        else if (currentLesson.BoxId == Global.YELLOWBOX)
         {
-            currentLesson.BoxId = 4;
+            currentLesson.BoxId = Global.GREENBOX;
         }
-        else if (currentLesson.BoxId == 4)
+        else if (currentLesson.BoxId == Global.GREENBOX)
         {
-            currentLesson.BoxId = 5;
+            currentLesson.BoxId = Global.BLUEBOX;
         }
-        else if (currentLesson.BoxId == 5)
+        else if (currentLesson.BoxId == Global.BLUEBOX)
         {
-            currentLesson.BoxId = 6;
+            currentLesson.BoxId = Global.PURPLEBOX;
         }
-        else if (currentLesson.BoxId == 6)
+        else if (currentLesson.BoxId == Global.PURPLEBOX)
         {
-            currentLesson.BoxId = 3;
+            currentLesson.BoxId = Global.YELLOWBOX;
             currentLesson.StudyLoop++;
         }
         

@@ -57,7 +57,7 @@ public class Init : MonoBehaviour
         }
         if (File.Exists(Global.DebugFile))
         {
-            string content = File.ReadAllText("config.txt");
+            string content = File.ReadAllText(Global.DebugFile);
             if (content.IndexOf("DEBUGMODE=1") != -1)
             {
                 Global.DebugMode = 1;
