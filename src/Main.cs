@@ -166,8 +166,7 @@ public class Main : MonoBehaviour {
 
     public static int GetStudyDays(DateTime dt, int boxId)
     {
-        TimeSpan ts;
-        ts = Global.MemoryerNow.Date - dt.Date;
+        TimeSpan ts = Global.MemoryerNow.Date - dt.Date;
         switch (boxId)
         {
             case Global.INITBOX:
@@ -288,7 +287,7 @@ public class Main : MonoBehaviour {
         int right = 0;
         if (tmpLessonList[index].Right + tmpLessonList[index].Wrong + tmpLessonList[index].Overtime != 0)
         {
-            right = Mathf.RoundToInt(((float)tmpLessonList[index].Right / ((float)(tmpLessonList[index].Right + tmpLessonList[index].Wrong + tmpLessonList[index].Overtime)) * 100));
+            right = Mathf.RoundToInt((float)tmpLessonList[index].Right / (tmpLessonList[index].Right + tmpLessonList[index].Wrong + tmpLessonList[index].Overtime) * 100);
             tPoint.text = "您的本课正确率为 :" + right.ToString() + "%";
         }
         else

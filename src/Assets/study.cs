@@ -139,85 +139,85 @@ public class Study : MonoBehaviour {
     }
 
     private void OnAClick() {
-        OnClick((int)'a');
+        OnClick('a');
     }
     private void OnBClick() {
-        OnClick((int)'b');
+        OnClick('b');
     }
     private void OnCClick() {
-        OnClick((int)'c');
+        OnClick('c');
     }
     private void OnDClick() {
-        OnClick((int)'d');
+        OnClick('d');
     }
     private void OnEClick() {
-        OnClick((int)'e');
+        OnClick('e');
     }
     private void OnFClick() {
-        OnClick((int)'f');
+        OnClick('f');
     }
     private void OnGClick() {
-        OnClick((int)'g');
+        OnClick('g');
     }
     private void OnHClick() {
-        OnClick((int)'h');
+        OnClick('h');
     }
     private void OnIClick() {
-        OnClick((int)'i');
+        OnClick('i');
     }
     private void OnJClick() {
-        OnClick((int)'j');
+        OnClick('j');
     }
     private void OnKClick() {
-        OnClick((int)'k');
+        OnClick('k');
     }
     private void OnLClick() {
-        OnClick((int)'l');
+        OnClick('l');
     }
     private void OnMClick() {
-        OnClick((int)'m');
+        OnClick('m');
     }
     private void OnNClick() {
-        OnClick((int)'n');
+        OnClick('n');
     }
     private void OnOClick() {
-        OnClick((int)'o');
+        OnClick('o');
     }
     private void OnPClick() {
-        OnClick((int)'p');
+        OnClick('p');
     }
     private void OnQClick() {
-        OnClick((int)'q');
+        OnClick('q');
     }
     private void OnRClick() {
-        OnClick((int)'r');
+        OnClick('r');
     }
     private void OnSClick() {
-        OnClick((int)'s');
+        OnClick('s');
     }
     private void OnTClick() {
-        OnClick((int)'t');
+        OnClick('t');
     }
     private void OnUClick() {
-        OnClick((int)'u');
+        OnClick('u');
     }
     private void OnVClick() {
-        OnClick((int)'v');
+        OnClick('v');
     }
     private void OnWClick() {
-        OnClick((int)'w');
+        OnClick('w');
     }
     private void OnXClick() {
-        OnClick((int)'x');
+        OnClick('x');
     }
     private void OnYClick() {
-        OnClick((int)'y');
+        OnClick('y');
     }
     private void OnZClick() {
-        OnClick((int)'z');
+        OnClick('z');
     }
     private void OnBackspaceClick() {
-        OnClick((int)'\b');
+        OnClick('\b');
     }
 
     void GetIndexOfSen(List<int> strSenLeftIndex, string strSen,char charBrack)
@@ -622,24 +622,24 @@ public class Study : MonoBehaviour {
                 Int32 ki = Input.inputString[0];
                 Global.Log("Update Studystate STUDY_STATUS_BLANK input is not null" + ki);
 
-                if (ki >= (int)'A' && ki <= (int)'Z')
+                if (ki >= 'A' && ki <= 'Z')
                 {
                     ki += 32;
                 }
-                if (ki >= (int)'a' && ki <= (int)'z')
+                if (ki >= 'a' && ki <= 'z')
                 {
                     OnClick(ki);
                 }
-                else if (ki == (int)'\b')
+                else if (ki == '\b')
                 {
                     OnClick(ki);
                 }
-                else if (ki == (int)' ')
+                else if (ki == ' ')
                 {
                     Global.Log("Update Studystate STUDY_STATUS_BLANK - press space");
                     Global.Log("tContent.text:" + tContent.text);
                 }
-                else if (ki == (int)'\r')
+                else if (ki == '\r')
                 {
                     Global.Log("Update Studystate STUDY_STATUS_BLANK - press return");
 
@@ -763,7 +763,7 @@ public class Study : MonoBehaviour {
 
     void OnClick(int ki)
     {
-        if (ki >= (int)'a' && ki <= (int)'z')
+        if (ki >= 'a' && ki <= 'z')
         {
             int matchTimes = 0;
 
@@ -834,7 +834,7 @@ public class Study : MonoBehaviour {
             }
 
         }
-        else if (ki == (int)'\b')
+        else if (ki == '\b')
         {
             KeyDownAudio.Play();
             currentIndexOfSen = tContent.text.Length - 1;

@@ -230,7 +230,7 @@ public class Global
         try
         {
             MD5 md5 = MD5.Create();
-            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(input);
+            byte[] buffer = Encoding.UTF8.GetBytes(input);
             byte[] bytes = md5.ComputeHash(buffer);
             StringBuilder buider = new StringBuilder();
             for (int i = 0; i < bytes.Length; i++)
@@ -269,8 +269,7 @@ public class Global
 
         string url = Server + "userconfig.php";
         Log("SaveConfig:" + url);
-        WWW www = POST(url, json);
-        return www;
+        return POST(url, json);
     }
 
 
@@ -300,8 +299,7 @@ public class Global
 
         string url = Server + "userstudy.php";
         Log("SaveLessonRecord :" + url);
-        WWW www = POST(url, json);
-        return www;
+        return POST(url, json);
     }
 
     public static int LoadBookRecord(string result)
@@ -340,7 +338,6 @@ public class Global
                             if (line == string.Empty) { continue; }
                             string[] valueList = line.Split(',');
                             int question_id = int.Parse(valueList[0]);
-                            int isFind = 0;
                             foreach (var question in lesson.QuestionList)
                             {
                                 if (question.QuestionId == question_id)
@@ -348,7 +345,6 @@ public class Global
                                     question.Right = int.Parse(valueList[1]);
                                     question.Wrong = int.Parse(valueList[2]);
                                     question.Overtime = int.Parse(valueList[3]);
-                                    isFind = 1;
                                 }
                             }
                         }

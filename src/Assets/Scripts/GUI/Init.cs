@@ -46,9 +46,9 @@ public class Init : MonoBehaviour
             Resolution[] resList = Screen.resolutions;
             Screen.SetResolution(resList[resList.Length - 1].width, resList[resList.Length - 1].height, false);
             SetWindowLong(GetForegroundWindow(), GWL_STYLE, WS_BORDER);
-            bool result = SetWindowPos(GetForegroundWindow(), 0,
+            SetWindowPos(GetForegroundWindow(), 0,
                 (int)screenPosition.x, (int)screenPosition.y,
-                (int)Screen.currentResolution.width, (int)Screen.currentResolution.height, SWP_SHOWWINDOW);
+                Screen.currentResolution.width, Screen.currentResolution.height, SWP_SHOWWINDOW);
         }
         else
         {
