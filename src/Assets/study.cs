@@ -651,7 +651,7 @@ public class Study : MonoBehaviour {
                         iAnswer.overrideSprite = Resources.Load<Sprite>("Img/Right");
                         iAnswer.gameObject.SetActive(true);
                         RightAudio.Play();
-                        FilRight();
+                        FillRight();
                         tContent.text = originContent;
                     }
                 }
@@ -716,9 +716,9 @@ public class Study : MonoBehaviour {
         RefreshPanel();
     }
 
-    private void FilRight()
+    private void FillRight()
     {
-        Global.Log("FilRight()");
+        Global.Log("FillRight()");
         tmpTime = WordSort.GetTmpWrong() + WordSort.GetTmpRight() + WordSort.GetTmpOvertime() + 1;
         tmpRight = WordSort.GetTmpRight();
         tmpWrong = WordSort.GetTmpWrong() + WordSort.GetTmpOvertime();
@@ -795,7 +795,7 @@ public class Study : MonoBehaviour {
                     iAnswer.overrideSprite = Resources.Load<Sprite>("Img/Right");
                     iAnswer.gameObject.SetActive(true);
                     RightAudio.Play();
-                    FilRight();
+                    FillRight();
                 }
                 else
                 {

@@ -232,12 +232,12 @@ public class Global
             MD5 md5 = MD5.Create();
             byte[] buffer = Encoding.UTF8.GetBytes(input);
             byte[] bytes = md5.ComputeHash(buffer);
-            StringBuilder buider = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             for (int i = 0; i < bytes.Length; i++)
             {
-                buider.Append(bytes[i].ToString("x2"));
+                builder.Append(bytes[i].ToString("x2"));
             }
-            return buider.ToString();
+            return builder.ToString();
         }
         catch (Exception ex)
         {
