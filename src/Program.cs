@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// 启动: the host's part, no more. Names each scene and the scripts it holds, in order, and runs the player
+/// The start, in Unity's place: names each scene and the scripts it holds, in order, and runs the player
 /// (the Unity stand-in) from "Login", or from the scene named as first argument.
 /// </summary>
 public static class Program

@@ -31,7 +31,7 @@ public class Init : MonoBehaviour
         bool fullscreen = false;
         Global.ClientType = Global.CLIENT_TYPE_WIN;
         Global.Platform = Global.PLATFORM_WIN;
-        //1平台和方式的设定
+        //平台和方式的设定
         if (Application.isEditor)
         {
             Global.DebugMode = 1;
@@ -40,7 +40,7 @@ public class Init : MonoBehaviour
         {
             fullscreen = true;
         }
-        //11 屏幕设置
+        //屏幕设置
         if (fullscreen)
         {
             Resolution[] resList = Screen.resolutions;
