@@ -469,13 +469,7 @@ public class Study : MonoBehaviour {
 
         Global.Log("LoadAndQuit Return:" + www.text);
 
-        int ret = Global.LoadBookRecord(www.text);
-        if (ret == -1) {
-
-
-            bResult.gameObject.SetActive(true);
-            yield break;
-        }
+        Global.LoadBookRecord(www.text);
         bResult.gameObject.SetActive(true);
     }
 
